@@ -1,0 +1,34 @@
+using AdIntegration.Backend.Validation;
+using AdIntegration.Frontend.Common.Constants;
+using AdIntegration.Frontend.Pages.Config.TokenConfig.Model;
+using AdIntegration.Frontend.Services;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using MudBlazor;
+
+namespace AdIntegration.Frontend.Pages.Config.TokenConfig.Dialog;
+
+[Authorize]
+public partial class ImportFromSettingsStringDialog : ComponentBase
+{
+    [CascadingParameter] private MudDialogInstance DialogInstance { get; set; }
+    [Inject] private DialogServiceHelper DialogServiceHelper { get; set; }
+    [Inject] private NavigationManager Navigator { get; set; }
+    [Inject] private IValidationService Validator { get; set; }
+    [Inject] private IDialogService DialogService { get; set; }
+    [Inject] private ISnackbar Snackbar { get; set; }
+    
+    private string _settingsToken = "";
+
+    /// <summary>
+    /// The pasted text is handed back unvalidated and possibly empty; the caller must parse and
+    /// check it.
+    /// </summary>
+    public void Submit() => DialogInstance.Close(DialogResult.Ok(_settingsToken));
+
+    /// <summary>
+    /// Cancel yields a canceled result, letting the caller tell it apart from submitting an empty
+    /// string.
+    /// </summary>
+    public void Cancel() => DialogInstance.Cancel();
+}
