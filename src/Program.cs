@@ -7,6 +7,7 @@ using AdIntegration.Backend.Authentication.Requirement;
 using AdIntegration.Backend.JwtToken;
 using AdIntegration.Backend.Localization;
 using AdIntegration.Frontend;
+using AdIntegration.Frontend.Common.Constants;
 using AdIntegration.Frontend.Services;
 using Microsoft.Extensions.Options;
 using MudBlazor.Services;
@@ -59,7 +60,7 @@ public static class Program
 
         // Frontend services are registered first and their result is handed on to the backend
         // registration.
-        builder.Services.AddBackendServices(builder.Services.AddFrontendServices());
+        builder.Services.AddFrontendServices().AddBackendServices();
         builder.Services.AddCascadingAuthenticationState();
         // Windows authentication stays available under the scheme name "Windows" but never runs on
         // its own; it only applies when a handler asks for it.

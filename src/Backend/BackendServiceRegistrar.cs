@@ -15,7 +15,7 @@ internal static class BackendServiceRegistrar
         return services
             .AddSingleton<LifetimeService>()
             .AddScoped<IValidationService, FluentValidationService>()
-            .AddValidatorsFromAssemblyContaining<Program>(ServiceLifetime.Scoped)
+            .AddValidatorsFromAssemblyContaining(typeof(Program), ServiceLifetime.Scoped, includeInternalTypes: true)
             .AddCascadingAuthenticationState()
             .AddKeyedScoped<IUserInfoProvider, HttpContextUserInfoProvider>("userinfo.backend")
             .AddKeyedScoped<IUserInfoProvider, AuthStateUserInfoProvider>("userinfo.frontend")

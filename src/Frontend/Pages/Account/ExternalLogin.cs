@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
-using AdIntegration.Backend.Models.Error;
 using AdIntegration.Backend.Validation;
 using AdIntegration.Frontend.Services;
 using Microsoft.AspNetCore.Authentication;

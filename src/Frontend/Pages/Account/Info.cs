@@ -1,4 +1,3 @@
-using AdIntegration.Backend.Models.Error;
 using AdIntegration.Backend.Validation;
 using AdIntegration.Frontend.Services;
 using Microsoft.AspNetCore.Authorization;
@@ -8,7 +7,6 @@ using MudBlazor.Utilities;
 using MudBlazor;
 using Microsoft.Extensions.Localization;
 using System.Security.Claims;
-using AdIntegration.Frontend.Models.ViewModels.Logon;
 using AdIntegration.Backend.Security;
 
 namespace AdIntegration.Frontend.Pages.Account;
@@ -38,7 +36,7 @@ public class Info : ComponentBase
 
     /// <summary>
     /// Splits the claims once, when the page is initialized, into three lists: general claims, role
-    /// claims, and claims typed "invalid_roles". Role and name claims are left out of the general
+    /// claims, and claims typed "invalid_role". Role and name claims are left out of the general
     /// table because the role lists and the header already show them. The loading flag is cleared
     /// only after all three lists are ready.
     /// </summary>
@@ -50,7 +48,7 @@ public class Info : ComponentBase
 
         _generalClaims = principal.Claims.Where(x => x.Type != ClaimTypes.Role && x.Type != ClaimTypes.Name && x.Type != "invalid_role").ToList();
         _roleClaims = principal.Claims.Where(x => x.Type == ClaimTypes.Role).ToList();
-        _invalidRoleClaims = principal.Claims.Where(x => x.Type == "invalid_roles").ToList();
+        _invalidRoleClaims = principal.Claims.Where(x => x.Type == "invalid_role").ToList();
         _loading = false;
         
         base.OnInitializedAsync();

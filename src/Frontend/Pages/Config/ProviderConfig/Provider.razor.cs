@@ -37,7 +37,7 @@ public class Provider : ComponentBase
 
     #region Null Check
 
-    [Inject] protected AuthConfigManager AuthConfigManager { get; set; } = null!;
+    [Inject] private AuthConfigManager AuthConfigManager { get; set; } = null!;
     [Inject] protected IStringLocalizer<Provider> Localizer { get; set; } = null!;
     [Inject] protected DialogServiceHelper DialogServiceHelper { get; set; } = null!;
     [Inject] protected NavigationManager Navigator { get; set; } = null!;

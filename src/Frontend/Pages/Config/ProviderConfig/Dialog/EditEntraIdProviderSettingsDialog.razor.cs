@@ -4,7 +4,6 @@ using AdIntegration.Frontend.Common;
 using AdIntegration.Frontend.Common.Dialog;
 using AdIntegration.Frontend.Pages.Config.ProviderConfig.Models;
 using AdIntegration.Frontend.Services;
-using FluentValidation;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
@@ -16,11 +15,6 @@ namespace AdIntegration.Frontend.Pages.Config.ProviderConfig.Dialog;
 public partial class EditEntraIdProviderSettingsDialog : EditDialogBase
 {
     [Inject] private IStringLocalizer<Provider> Localizer { get; set; } = null!;
-    [Inject] private DialogServiceHelper DialogServiceHelper { get; set; } = null!;
-    [Inject] private NavigationManager Navigator { get; set; } = null!;
-    [Inject] private Backend.Validation.IValidationService Validator { get; set; } = null!;
-    [Inject] private IDialogService DialogService { get; set; } = null!;
-    [Inject] private ISnackbar Snackbar { get; set; } = null!;
 
     /// <summary>
     /// Null-conditional calls on Dialog keep this component usable when it is rendered outside a

@@ -12,11 +12,6 @@ namespace AdIntegration.Frontend.Pages.Config.TokenConfig.Dialog;
 public partial class ImportFromSettingsStringDialog : ComponentBase
 {
     [CascadingParameter] private MudDialogInstance DialogInstance { get; set; }
-    [Inject] private DialogServiceHelper DialogServiceHelper { get; set; }
-    [Inject] private NavigationManager Navigator { get; set; }
-    [Inject] private IValidationService Validator { get; set; }
-    [Inject] private IDialogService DialogService { get; set; }
-    [Inject] private ISnackbar Snackbar { get; set; }
     
     private string _settingsToken = "";
 

@@ -1,0 +1,6 @@
+namespace AdIntegration.Backend.Authentication.Options.Abstract;
+
+public interface IHasProviderMetadata
+{
+    ProviderMetadataOptions Metadata { get; }
+}

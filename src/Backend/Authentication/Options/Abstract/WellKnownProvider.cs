@@ -1,0 +1,8 @@
+namespace AdIntegration.Backend.Authentication.Options.Abstract;
+
+public enum WellKnownProvider
+{
+    Localhost,
+    Windows,
+    EntraId
+}

@@ -1,0 +1,6 @@
+namespace AdIntegration.Backend.Security;
+
+/// <summary>
+/// The user of the current Blazor circuit.
+/// </summary>
+public interface IFrontendUserInfoProvider : IUserInfoProvider;

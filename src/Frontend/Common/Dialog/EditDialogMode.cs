@@ -1,0 +1,8 @@
+namespace AdIntegration.Frontend.Common.Dialog;
+
+public enum EditDialogMode
+{
+    Add,
+    Edit,
+    View
+}
