@@ -7,6 +7,7 @@ internal static class FrontendServiceRegistrar
     public static IServiceCollection AddFrontendServices(this IServiceCollection services)
     {
         return services
-            .AddScoped<DialogServiceHelper>();
+            .AddScoped<DialogServiceHelper>()
+            .AddScoped<RedirectUrlService>();
     }
 }

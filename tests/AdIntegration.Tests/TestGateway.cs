@@ -57,6 +57,8 @@ internal sealed class TestGateway : IAsyncDisposable
     /// </summary>
     public static BunitContext CreateContext(string dir)
     {
+        // The first render of a page in a test run can take more than bUnit's default second.
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Services.AddMudServices();

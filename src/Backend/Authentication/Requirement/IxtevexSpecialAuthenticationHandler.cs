@@ -17,11 +17,12 @@ internal sealed class IxtevexSpecialAuthenticationHandler : IAuthorizationHandle
     }
 
     /// <summary>
-    /// Succeeds only when the "internal" claim equals "disable-forward".
+    /// Succeeds unless the "internal" claim equals "disable-forward", the claim of a principal that is
+    /// never forwarded.
     /// </summary>
     static bool CanForward(System.Security.Claims.ClaimsPrincipal claimsPrincipal)
     {
-        return claimsPrincipal.FindFirstValue("internal") == "disable-forward";
+        return claimsPrincipal.FindFirstValue("internal") != "disable-forward";
     }
 
     static bool IsLocalhostAdmin(System.Security.Claims.ClaimsPrincipal claimsPrincipal, AuthOptions authOptions)
