@@ -4,6 +4,7 @@ using AdIntegration.Backend.Authentication.Options;
 using AdIntegration.Backend.Authentication.Options.Abstract;
 using AdIntegration.Backend.Authentication.Requirement;
 using AdIntegration.Backend.Authentication.Transformation;
+using AdIntegration.Frontend.Common.Constants;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -63,6 +64,16 @@ public class AuthorizationRulesTests
         Assert.True(await SucceedsAsync(manager, new IsAdminRequirement(), User("LocalhostImplicit")));
         Assert.False(await SucceedsAsync(manager, new IsUserRequirement(), User("elsewhere")));
         Assert.False(await SucceedsAsync(manager, new IsUserRequirement(), new ClaimsPrincipal(new ClaimsIdentity([new Claim("name", "corp")]))));
+    }
+
+    [Fact]
+    public async Task OnlyAPrincipalCarryingDisableAuthForwardIsNotForwarded()
+    {
+        var manager = await ManagerWithCorpAsync(new RoleOptions());
+        var localhostAdmin = new ClaimsPrincipal(new ClaimsIdentity([GlobalConstants.Claims.DisableAuthForward], "LocalhostImplicit"));
+
+        Assert.True(await SucceedsAsync(manager, new CanForwardAuthentication(), User("corp")));
+        Assert.False(await SucceedsAsync(manager, new CanForwardAuthentication(), localhostAdmin));
     }
 
     [Fact]
