@@ -24,16 +24,17 @@ public class EntraIdSignInTests
 
         var dir = TestGateway.NewFolder();
         // What the Provider page stores for an Entra ID entry with these fields.
+        // Two active entries with their own tenants: each must sign in through its own callback.
         await TestGateway.AuthManager(Path.Combine(dir, "providers.store.bin")).PersistConfigurationAfterRestartAsync(new AuthOptions
         {
-            OpenIdProviders = [new OpenIdProviderOptions
+            OpenIdProviders = [.. new[] { ("corp", "Corp"), ("corp2", "Second Tenant") }.Select(p => new OpenIdProviderOptions
             {
                 WellKnownProvider = WellKnownProvider.EntraId,
-                Metadata = { Name = "corp", DisplayName = "Corp" },
+                Metadata = { Name = p.Item1, DisplayName = p.Item2 },
                 Options = { Authority = $"{instance}{Guid.NewGuid()}/v2.0", ClientId = Guid.NewGuid().ToString(), ClientSecret = "secret", Scopes = ["openid", "profile", "offline_access", "user.read"], ResponseType = "code" },
                 RoleOptions = roleOptions,
                 ClaimOptions = { UsernameClaim = "preferred_username" },
-            }]
+            })]
         });
         await TestGateway.TokenManager(Path.Combine(dir, "token.config.bin")).PersistConfigurationAsync(new TokenConfigOptions
         {
@@ -56,9 +57,9 @@ public class EntraIdSignInTests
     /// <summary>
     /// The login link, the stand-in's form, the form_post back, and the redirect that follows.
     /// </summary>
-    private static async Task SignInAsync(HttpClient client, string userName, string roles)
+    private static async Task SignInAsync(HttpClient client, string provider, string userName, string roles)
     {
-        var challenge = await client.GetAsync("/account/externallogin/corp?returnUrl=/account/info");
+        var challenge = await client.GetAsync($"/account/externallogin/{provider}?returnUrl=/account/info");
         Assert.Equal(HttpStatusCode.Redirect, challenge.StatusCode);
         var authorizeUrl = challenge.Headers.Location!;
         var signInPage = await client.GetStringAsync(authorizeUrl);
@@ -78,7 +79,7 @@ public class EntraIdSignInTests
         await using var _ = standIn;
         await using var __ = gateway;
 
-        await SignInAsync(client, "alice", "Users");
+        await SignInAsync(client, "corp2", "alice", "Users");
 
         var info = await client.GetStringAsync("/account/info");
         Assert.Contains("Hello: alice", info);
@@ -97,7 +98,7 @@ public class EntraIdSignInTests
         await using var _ = standIn;
         await using var __ = gateway;
 
-        await SignInAsync(client, "bob", "");
+        await SignInAsync(client, "corp", "bob", "");
 
         var forward = await client.GetAsync("/?target=" + Uri.EscapeDataString("https://app.example/home"));
         Assert.Equal(HttpStatusCode.Redirect, forward.StatusCode);

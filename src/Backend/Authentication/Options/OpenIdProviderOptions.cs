@@ -21,6 +21,7 @@ public sealed class OpenIdProviderOptions : IAuthConfigProvider, IHasProviderCon
             options.ClientId = Options.ClientId;
             options.ClientSecret = Options.ClientSecret;
             options.Authority = Options.Authority;
+            options.CallbackPath = $"/signin-oidc-{Metadata.Name}";
             foreach (var scope in Options.Scopes)
             {
                 options.Scope.Add(scope);
