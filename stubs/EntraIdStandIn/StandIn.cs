@@ -2,9 +2,13 @@
 // a machine without it. For any tenant id in the path it serves the OpenID Connect discovery
 // document, the signing keys and an authorization endpoint that asks for a user name and roles and
 // answers with an RS256 id_token posted back to the redirect_uri (response type id_token, response
-// mode form_post). There are no passwords, clients or consent: whoever types a name signs in.
+// mode form_post), or for response type code with a one-time code that the token endpoint redeems
+// for that id_token (checking the PKCE verifier). There are no passwords, clients or consent:
+// whoever types a name signs in.
+using System.Collections.Concurrent;
 using System.Security.Claims;
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Encodings.Web;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
@@ -14,6 +18,7 @@ namespace EntraIdStandIn;
 public static class StandIn
 {
     private static readonly RsaSecurityKey _signingKey = new(RSA.Create(2048)) { KeyId = Guid.NewGuid().ToString("N") };
+    private static readonly ConcurrentDictionary<string, (string IdToken, string ClientId, string RedirectUri, string CodeChallenge)> _codes = new();
 
     public static Task Main(string[] args) => Create(args).RunAsync();
 
@@ -25,8 +30,9 @@ public static class StandIn
         {
             ["issuer"] = Issuer(request, tenant),
             ["authorization_endpoint"] = $"{BaseUrl(request)}/{tenant}/oauth2/v2.0/authorize",
+            ["token_endpoint"] = $"{BaseUrl(request)}/{tenant}/oauth2/v2.0/token",
             ["jwks_uri"] = $"{BaseUrl(request)}/{tenant}/discovery/v2.0/keys",
-            ["response_types_supported"] = new[] { "id_token" },
+            ["response_types_supported"] = new[] { "code", "id_token" },
             ["response_modes_supported"] = new[] { "form_post" },
             ["subject_types_supported"] = new[] { "public" },
             ["id_token_signing_alg_values_supported"] = new[] { SecurityAlgorithms.RsaSha256 },
@@ -45,7 +51,7 @@ public static class StandIn
                 <h1>Entra ID stand-in: sign in</h1>
                 <form method="post">
                 {Hidden("client_id", request.Query["client_id"])}{Hidden("redirect_uri", request.Query["redirect_uri"])}
-                {Hidden("response_type", request.Query["response_type"])}{Hidden("state", request.Query["state"])}{Hidden("nonce", request.Query["nonce"])}
+                {Hidden("response_type", request.Query["response_type"])}{Hidden("state", request.Query["state"])}{Hidden("nonce", request.Query["nonce"])}{Hidden("code_challenge", request.Query["code_challenge"])}
                 <label>User name <input name="username" required autofocus></label>
                 <label>Roles (comma-separated) <input name="roles"></label>
                 <button type="submit">Sign in</button>
@@ -79,14 +85,42 @@ public static class StandIn
                 SigningCredentials = new SigningCredentials(_signingKey, SecurityAlgorithms.RsaSha256),
             });
 
+            var response = Hidden("id_token", idToken);
+            if (form["response_type"] == "code")
+            {
+                var code = Base64UrlEncoder.Encode(RandomNumberGenerator.GetBytes(32));
+                _codes[code] = (idToken, form["client_id"].ToString(), form["redirect_uri"].ToString(), form["code_challenge"].ToString());
+                response = Hidden("code", code);
+            }
+
             return Html(
                 $"""
                 <form method="post" action="{HtmlEncoder.Default.Encode(form["redirect_uri"].ToString())}">
-                {Hidden("id_token", idToken)}{Hidden("state", form["state"])}
+                {response}{Hidden("state", form["state"])}
                 <noscript><button type="submit">Continue</button></noscript>
                 </form>
                 <script>document.forms[0].submit()</script>
                 """);
+        });
+
+        // Redeems a code once, for the client and redirect_uri it was issued to, with the PKCE
+        // verifier whose SHA-256 is the code_challenge (when one was sent).
+        app.MapPost("/{tenant}/oauth2/v2.0/token", async (HttpRequest request) =>
+        {
+            var form = await request.ReadFormAsync();
+            var verifier = form["code_verifier"].ToString();
+            if (form["grant_type"] != "authorization_code" || !_codes.TryRemove(form["code"].ToString(), out var issued) ||
+                issued.ClientId != form["client_id"] || issued.RedirectUri != form["redirect_uri"] ||
+                (issued.CodeChallenge != "" && issued.CodeChallenge != Base64UrlEncoder.Encode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)))))
+            {
+                return Results.Json(new { error = "invalid_grant" }, statusCode: StatusCodes.Status400BadRequest);
+            }
+
+            return Results.Json(new Dictionary<string, object>
+            {
+                ["token_type"] = "Bearer", ["expires_in"] = 3600, ["id_token"] = issued.IdToken,
+                ["access_token"] = Base64UrlEncoder.Encode(RandomNumberGenerator.GetBytes(32)),
+            });
         });
 
         return app;
@@ -97,7 +131,7 @@ public static class StandIn
     private static string Issuer(HttpRequest request, string tenant) => $"{BaseUrl(request)}/{tenant}/v2.0";
 
     /// <summary>
-    /// An error page for a request without client_id or redirect_uri, or not for an id_token.
+    /// An error page for a request without client_id or redirect_uri, or not for an id_token or a code.
     /// </summary>
     private static IResult? CheckRequest(IEnumerable<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>> parameters)
     {
@@ -107,9 +141,9 @@ public static class StandIn
             return Html("<h1>Error</h1><p>client_id and redirect_uri are required.</p>", StatusCodes.Status400BadRequest);
         }
 
-        return values.GetValueOrDefault("response_type") == "id_token"
+        return values.GetValueOrDefault("response_type") is "id_token" or "code"
             ? null
-            : Html("<h1>Error</h1><p>Only the response type id_token is supported.</p>", StatusCodes.Status400BadRequest);
+            : Html("<h1>Error</h1><p>Only the response types id_token and code are supported.</p>", StatusCodes.Status400BadRequest);
     }
 
     private static string Hidden(string name, string? value) =>

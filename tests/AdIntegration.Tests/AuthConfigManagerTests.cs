@@ -53,4 +53,16 @@ public class AuthConfigManagerTests
         Assert.False(await manager.IsProviderNameFreeAsync("corp"));
         Assert.True(await manager.IsProviderNameFreeAsync("partner"));
     }
+
+    [Fact]
+    public void OptionsCompareWithNullWithoutThrowing()
+    {
+        AuthOptions? noOptions = null;
+        WindowsAuthProviderOptions? noWindows = null;
+
+        Assert.True(noOptions == null);
+        Assert.True(noOptions != new AuthOptions());
+        Assert.True(noWindows == null);
+        Assert.False(noWindows != null);
+    }
 }

@@ -1,8 +1,12 @@
 using System.Text;
 using System.Text.Json;
 using AdIntegration.Backend.JwtToken;
+using AdIntegration.Backend.Validation;
 using AdIntegration.Frontend.Pages.Config.TokenConfig;
+using AdIntegration.Frontend.Pages.Config.TokenConfig.Model;
 using Bunit;
+using FluentValidation;
+using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 
 namespace AdIntegration.Tests;
@@ -116,5 +120,17 @@ public class TokenPageTests
         page.Dialogs.WaitForAssertion(() => Assert.Empty(page.Dialogs.FindAll("textarea")));
         Assert.DoesNotContain("Confirm", page.Dialogs.Markup);
         Assert.Equal("gateway", page.Value(3));
+    }
+
+    [Fact]
+    public async Task EachRegisteredValidatorReportsItsFailuresOnce()
+    {
+        await using var context = TestGateway.CreateContext(TestGateway.NewFolder());
+        context.Services.AddScoped<IValidator<TokenConfigModel>>(_ => new InlineValidator<TokenConfigModel> { v => v.RuleFor(m => m.Issuer).NotEmpty() });
+
+        var errors = await context.Services.GetRequiredService<IValidationService>().ValidateAsync(new TokenConfigModel());
+
+        Assert.Equal(["'Key' must not be empty."], errors["Key"]);
+        Assert.Equal(["'Issuer' must not be empty."], errors["Issuer"]);
     }
 }

@@ -54,9 +54,6 @@ public sealed class TokenConfigManager
             // the serialized JSON.
             var jsonString = Encoding.UTF8.GetString(decryptedConfigFileBytes).Trim().TrimEnd('\0');
             _optionsCache = JsonSerializer.Deserialize<TokenConfigOptions>(jsonString);
-            // Records the load time so that a persist begun before this load is skipped and cannot
-            // overwrite newer state.
-            _lastWriteStart = Stopwatch.GetTimestamp();
             return _optionsCache?.Clone();
         }
         finally
@@ -68,7 +65,7 @@ public sealed class TokenConfigManager
     private async Task PersistConfigurationAsync(TokenConfigOptions options, bool doLock, CancellationToken cancellationToken = default)
     {
         // The timestamp is taken before waiting for the lock, so a write that waited behind a
-        // newer load or write is dropped.
+        // newer write is dropped.
         var now = Stopwatch.GetTimestamp();
         if (doLock)
         {

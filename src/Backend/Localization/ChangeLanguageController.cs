@@ -11,9 +11,17 @@ public class ChangeLanguageController : ControllerBase
     public ActionResult Get([FromQuery]string langCode, [FromQuery]string? redirectUrl)
     {
         redirectUrl ??= "/";
-        // Throws CultureNotFoundException for an unknown culture name; the code is not checked
-        // against the supported list.
-        var newLanguage = System.Globalization.CultureInfo.GetCultureInfo(langCode);
+        // An unknown culture name is answered with 400; the code is not checked against the
+        // supported list.
+        System.Globalization.CultureInfo newLanguage;
+        try
+        {
+            newLanguage = System.Globalization.CultureInfo.GetCultureInfo(langCode);
+        }
+        catch (System.Globalization.CultureNotFoundException)
+        {
+            return BadRequest();
+        }
         Response.Cookies.Append(CookieRequestCultureProvider.DefaultCookieName, CookieRequestCultureProvider.MakeCookieValue(new RequestCulture(newLanguage, newLanguage)));
         return LocalRedirect(GetLocalRedirectUrl(redirectUrl));
     }

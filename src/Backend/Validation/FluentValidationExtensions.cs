@@ -14,8 +14,11 @@ internal static class FluentValidationExtensions
       if (!validators.Any())
          return [];
 
-      // Runs all validators at once on the same context, so validators must not depend on order.
-      var validationResults = await Task.WhenAll( validators.Select( v => v.ValidateAsync( validationContext, cancellationToken ) ) );
+      // Runs all validators at once, each on its own context with the same instance, property chain
+      // and selector, so that each result holds only its own failures.
+      var validationResults = await Task.WhenAll( validators.Select( v => v.ValidateAsync(
+         new ValidationContext<TRequest>( validationContext.InstanceToValidate, validationContext.PropertyChain, validationContext.Selector ),
+         cancellationToken ) ) );
 
       return [
          ..validationResults

@@ -9,7 +9,7 @@ public sealed class AuthOptions
     public List<OpenIdProviderOptions> OpenIdProviders { get; set; } = [];
     public bool LocalhostIsAdmin { get; set; } = true;
 
-    public bool Equals(AuthOptions other)
+    public bool Equals(AuthOptions? other)
     {
         if (ReferenceEquals(this, other))
             return true;
@@ -27,10 +27,10 @@ public sealed class AuthOptions
         OpenIdProviders = this.OpenIdProviders.ConvertAll(p => p.Clone()).ToList(),
         WindowsAuthentiction = this.WindowsAuthentiction.Clone()
     };
-    public static bool operator ==(AuthOptions left, AuthOptions right) => left.Equals(right);
-    public static bool operator !=(AuthOptions left, AuthOptions right) => !left.Equals(right);
+    public static bool operator ==(AuthOptions? left, AuthOptions? right) => left?.Equals(right) ?? right is null;
+    public static bool operator !=(AuthOptions? left, AuthOptions? right) => !(left == right);
     public override bool Equals(object? obj) => Equals(obj as AuthOptions);
-    public override int GetHashCode() => HashCode.Combine(LocalhostIsAdmin, WindowsAuthentiction, OpenIdProviders);
+    public override int GetHashCode() => HashCode.Combine(LocalhostIsAdmin, WindowsAuthentiction, OpenIdProviders.Count);
 
 
 }

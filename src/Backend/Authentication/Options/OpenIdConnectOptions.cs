@@ -42,5 +42,5 @@ public sealed class OpenIdConnectOptions
     }
 
     public override bool Equals(object? obj) => Equals(obj as OpenIdConnectOptions);
-    public override int GetHashCode() => HashCode.Combine(ClientId, ClientSecret, Authority, Scopes, ResponseType, ResponseMode, RedirectUrlParameter);
+    public override int GetHashCode() => HashCode.Combine(ClientId, ClientSecret, Authority, Scopes.Length, ResponseType, ResponseMode, RedirectUrlParameter);
 }

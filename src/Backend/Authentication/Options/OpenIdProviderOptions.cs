@@ -21,6 +21,8 @@ public sealed class OpenIdProviderOptions : IAuthConfigProvider, IHasProviderCon
             options.ClientId = Options.ClientId;
             options.ClientSecret = Options.ClientSecret;
             options.Authority = Options.Authority;
+            options.ResponseType = Options.ResponseType;
+            options.ResponseMode = Options.ResponseMode;
             options.CallbackPath = $"/signin-oidc-{Metadata.Name}";
             foreach (var scope in Options.Scopes)
             {
@@ -46,6 +48,7 @@ public sealed class OpenIdProviderOptions : IAuthConfigProvider, IHasProviderCon
         if (other is null)
             return false;
         return
+            WellKnownProvider == other.WellKnownProvider &&
             Metadata.Equals(other.Metadata) &&
             Options.Equals(other.Options) &&
             RoleOptions.Equals(other.RoleOptions) &&
@@ -53,5 +56,5 @@ public sealed class OpenIdProviderOptions : IAuthConfigProvider, IHasProviderCon
     }
 
     public override bool Equals(object? obj) => Equals(obj as OpenIdProviderOptions);
-    public override int GetHashCode() => HashCode.Combine(Metadata, Options, RoleOptions, ClaimOptions);
+    public override int GetHashCode() => HashCode.Combine(WellKnownProvider, Metadata, Options, RoleOptions, ClaimOptions);
 }

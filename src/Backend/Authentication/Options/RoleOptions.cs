@@ -34,7 +34,7 @@ public sealed class RoleOptions
     }
 
     public override bool Equals(object? obj) => Equals(obj as RoleOptions);
-    public override int GetHashCode() => HashCode.Combine(UserRoleMode, UserRoles, AdminRoleMode, AdminRoles);
+    public override int GetHashCode() => HashCode.Combine(UserRoleMode, UserRoles.Length, AdminRoleMode, AdminRoles.Length);
 }
 
 public enum RoleMode

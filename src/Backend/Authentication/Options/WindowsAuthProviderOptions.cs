@@ -47,8 +47,8 @@ public sealed class WindowsAuthProviderOptions : IAuthConfigProvider, IHasProvid
         RoleOptions = this.RoleOptions.Clone(),
     };
 
-    public static bool operator ==(WindowsAuthProviderOptions left, WindowsAuthProviderOptions right) => left.Equals(right);
-    public static bool operator !=(WindowsAuthProviderOptions left, WindowsAuthProviderOptions right) => !left.Equals(right);
+    public static bool operator ==(WindowsAuthProviderOptions? left, WindowsAuthProviderOptions? right) => left?.Equals(right) ?? right is null;
+    public static bool operator !=(WindowsAuthProviderOptions? left, WindowsAuthProviderOptions? right) => !(left == right);
     public bool Equals(WindowsAuthProviderOptions? other)
     {
         if (ReferenceEquals(this, other))

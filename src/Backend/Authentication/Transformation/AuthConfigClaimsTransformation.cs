@@ -55,8 +55,10 @@ internal class AuthConfigClaimsTransformation : IClaimsTransformation
         AddClaimIfNotNull("Surname", domainUser.Surname, claims);
         AddClaimIfNotNull("UserPrincipalName", domainUser.UserPrincipalName, claims);
 
-        foreach (var group in domainUser.GetGroups())
+        using var groups = domainUser.GetGroups();
+        foreach (var group in groups)
         {
+            using var groupPrincipal = group;
             // Uses the group's SamAccountName, falling back to its Name; the SID is added whenever
             // present.
             if (!AddClaimIfNotNull("Group", group.SamAccountName, claims))
@@ -84,7 +86,8 @@ internal class AuthConfigClaimsTransformation : IClaimsTransformation
         using var userSearch = new UserPrincipal(principalContext);
         userSearch.SamAccountName = split[1];
         using var principalSearcher = new PrincipalSearcher(userSearch);
-        if (principalSearcher.FindOne() is not UserPrincipal domainUser)
+        using var foundPrincipal = principalSearcher.FindOne();
+        if (foundPrincipal is not UserPrincipal domainUser)
         {
             return principal;
         }
