@@ -87,9 +87,10 @@ public static class Program
             .AddAuthentication("Cookies")
             .AddCookie(options => { options.AccessDeniedPath = "/access_denied"; });
 
-        // A provider is built early only to log during startup; the real container comes from
-        // builder.Build later.
-        var startupLogger = builder.Services.BuildServiceProvider()
+        // A provider is built early only to log during startup, and disposed when setup ends; the
+        // real container comes from builder.Build later.
+        await using var startupServices = builder.Services.BuildServiceProvider();
+        var startupLogger = startupServices
             .GetRequiredService<Microsoft.Extensions.Logging.ILogger<Startup>>();
         var validator = new OpenIdProviderOptionsValidator();
 

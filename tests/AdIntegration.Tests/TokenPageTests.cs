@@ -2,6 +2,7 @@ using System.Text;
 using System.Text.Json;
 using AdIntegration.Backend.JwtToken;
 using AdIntegration.Backend.Validation;
+using AdIntegration.Frontend.Components;
 using AdIntegration.Frontend.Pages.Config.TokenConfig;
 using AdIntegration.Frontend.Pages.Config.TokenConfig.Model;
 using Bunit;
@@ -120,6 +121,24 @@ public class TokenPageTests
         page.Dialogs.WaitForAssertion(() => Assert.Empty(page.Dialogs.FindAll("textarea")));
         Assert.DoesNotContain("Confirm", page.Dialogs.Markup);
         Assert.Equal("gateway", page.Value(3));
+    }
+
+    [Fact]
+    public async Task TokenExpirationTakesAnyHourAndShowsTheNewValue()
+    {
+        await using var context = TestGateway.CreateContext(TestGateway.NewFolder());
+        var reported = TimeSpan.Zero;
+        var picker = context.Render<TimeSpanPicker>(p => p.Add(x => x.Value, TimeSpan.FromSeconds(30)).Add(x => x.ValueChanged, v => reported = v));
+        var field = picker.FindComponent<MudTextField<string>>();
+        var mask = (PatternMask)field.Instance.Mask;
+
+        // What the mask makes of the typed digits, then the debounced value the field reports.
+        mask.Clear();
+        mask.Insert("154500");
+        await picker.InvokeAsync(() => field.Instance.ValueChanged.InvokeAsync(mask.Text));
+
+        Assert.Equal(new TimeSpan(15, 45, 0), reported);
+        picker.WaitForAssertion(() => Assert.Equal("15:45:00", field.Instance.HelperText));
     }
 
     [Fact]

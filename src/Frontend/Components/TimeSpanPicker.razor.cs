@@ -52,9 +52,9 @@ public class TimeSpanPicker : ComponentBase
 
     /// <summary>
     /// Each mask letter allows only its class at that position: '2' takes 0-2, '3' takes 0-3, '5'
-    /// takes 0-5, '9' takes 0-9.
+    /// takes 0-5, '9' takes 0-9. Hours 24 to 29 pass the mask but not the parse, so they are ignored.
     /// </summary>
-    private PatternMask _timeSpanMask = new PatternMask("23:59:59")
+    private PatternMask _timeSpanMask = new PatternMask("29:59:59")
     {
         MaskChars = new[]
         {
@@ -118,7 +118,7 @@ public class TimeSpanPicker : ComponentBase
         // their last good value.
         if (TimeSpan.TryParseExact(_timeSpanString, @"hh\:mm\:ss", null, out TimeSpan parsedTimeSpan))
         {
-            _timeSpanString = _helperText = Value.ToString("hh\\:mm\\:ss");
+            _timeSpanString = _helperText = parsedTimeSpan.ToString("hh\\:mm\\:ss");
 
             Value = parsedTimeSpan;
             await ValueChanged.InvokeAsync(Value);
