@@ -9,6 +9,7 @@ using AdIntegration.Backend.Localization;
 using AdIntegration.Frontend;
 using AdIntegration.Frontend.Common.Constants;
 using AdIntegration.Frontend.Services;
+using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.Extensions.Options;
 using MudBlazor.Services;
 
@@ -84,7 +85,7 @@ public static class Program
         var providers = await authManager.GetConfiguredActiveProvidersAsync();
 
         var authBuilder = builder.Services
-            .AddAuthentication("Cookies")
+            .AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
             .AddCookie(options => { options.AccessDeniedPath = "/access_denied"; });
 
         // A provider is built early only to log during startup, and disposed when setup ends; the
@@ -123,7 +124,7 @@ public static class Program
             .AddPolicy(GlobalConstants.Policies.CanForward,
                 policy => { policy.AddRequirements(new CanForwardAuthentication()); });
 
-        builder.Services.AddLocalization(options => options.ResourcesPath = "Resources")
+        builder.Services.AddLocalization(options => options.ResourcesPath = LocalizationConstants.ResourcesPath)
             .AddRequestLocalization(options =>
                 {
                     // Cultures and UI cultures use the same codes; a request for a region such as

@@ -12,7 +12,7 @@ internal abstract class UserInfoProviderBase : IUserInfoProvider
     public string GetEmail()
     {
         return Principal.FindFirstValue("email")
-               ?? Principal.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")
+               ?? Principal.FindFirstValue(ClaimTypes.Email)
                ?? Principal.FindFirstValue("preferred_username")
                ?? "<unkown>";
     }
@@ -20,7 +20,7 @@ internal abstract class UserInfoProviderBase : IUserInfoProvider
     /// <inheritdoc />
     public string GetDisplayName()
     {
-        return Principal.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")
+        return Principal.FindFirstValue(ClaimTypes.Name)
                ?? Principal.FindFirstValue("name")
                ?? Principal.FindFirstValue("preferred_username")
                ?? GetEmail();

@@ -1,4 +1,5 @@
 using AdIntegration.Backend.Security;
+using AdIntegration.Frontend.Common.Constants;
 using AdIntegration.Frontend.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -10,8 +11,8 @@ namespace AdIntegration.Frontend.Pages;
 /// Forwards the signed-in user to the target url of the request's query, with a token.
 /// </summary>
 [Authorize]
-[Authorize("IsUser")]
-[Authorize("CanForward")]
+[Authorize(GlobalConstants.Policies.IsUser)]
+[Authorize(GlobalConstants.Policies.CanForward)]
 [Route("/")]
 public partial class Forward
 {

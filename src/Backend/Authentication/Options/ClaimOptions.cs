@@ -1,3 +1,5 @@
+using System.Security.Claims;
+
 namespace AdIntegration.Backend.Authentication.Options;
 
 public sealed class ClaimOptions
@@ -9,7 +11,7 @@ public sealed class ClaimOptions
     /// <para>Active Directory: 'unique_name', 'upn'.</para>  
     /// <para>ActiveDirectoryFederationServices: Default is click thru, use 'unique_name' and 'upn'.</para>  
     /// </remarks>  
-    public string UsernameClaim { get; set; } = "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name";
+    public string UsernameClaim { get; set; } = ClaimTypes.Name;
     ///<summary>  
     /// The claim name used to identify a user's role membership.  Default is 'ClaimTypes.Role'.  
     /// </summary>  
@@ -17,7 +19,7 @@ public sealed class ClaimOptions
     /// <para>Active Directory: usage depends on where claims are being pulled from ActiveDirectory and transformed.</para>  
     /// <para>ActiveDirectoryFederationServices: Default is click thru, use 'roles'.</para>  
     /// </remarks>  
-    public string RoleClaim { get; set; } = "http://schemas.microsoft.com/ws/2008/06/identity/claims/role";
+    public string RoleClaim { get; set; } = ClaimTypes.Role;
 
     public ClaimOptions Clone() => new()
     {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using AdIntegration.Backend.Authentication.Options.Abstract;
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Negotiate;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace AdIntegration.Backend.Authentication.Options;
@@ -37,7 +38,7 @@ public sealed class WindowsAuthProviderOptions : IAuthConfigProvider, IHasProvid
         var isIis = string.Compare(appName, "w3wp") == 0;
         //Add Negotiateanyway in development, since it cannot be known from Visual Studio alone if the application runs on IIS Express or Kestrel
         if (!isIis)
-            authBuilder = authBuilder.AddNegotiate("Negotiate", Metadata.DisplayName, options => { });
+            authBuilder = authBuilder.AddNegotiate(NegotiateDefaults.AuthenticationScheme, Metadata.DisplayName, options => { });
     }
 
     public WindowsAuthProviderOptions Clone() => new()

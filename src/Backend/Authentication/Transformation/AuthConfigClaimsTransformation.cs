@@ -3,6 +3,7 @@ using System.Security.Claims;
 using System.Security.Principal;
 using System.Web;
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Negotiate;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Routing;
@@ -104,7 +105,7 @@ internal class AuthConfigClaimsTransformation : IClaimsTransformation
         }
 
         // attempt gathering more info about windows
-        if (OperatingSystem.IsWindows() && principal.Identity?.AuthenticationType is ("Negotiate" or "Windows"))
+        if (OperatingSystem.IsWindows() && principal.Identity?.AuthenticationType is (NegotiateDefaults.AuthenticationScheme or "Windows"))
         {
             // Directory lookup failures leave the original Windows principal in place.
             try

@@ -117,7 +117,7 @@ public class LoginDisplay : ComponentBase
             itemsBuilder.AddComponentParameter(16, "Text", Localizer["Info"].Value);
             itemsBuilder.AddComponentParameter(17, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleInfoClick));
             // The icon is raw SVG path markup that MudBlazor renders inside its own svg element.
-            itemsBuilder.AddComponentParameter(18, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 12c2.21 0 4-1.79 4-4s-1.79-4-4-4-4 1.79-4 4 1.79 4 4 4zm0 2c-2.67 0-8 1.34-8 4v2h16v-2c0-2.66-5.33-4-8-4z\"/>");
+            itemsBuilder.AddComponentParameter(18, "Icon", Icons.Material.Filled.Person);
             itemsBuilder.CloseComponent();
 
             itemsBuilder.OpenComponent<MudDivider>(19);
@@ -126,7 +126,7 @@ public class LoginDisplay : ComponentBase
             itemsBuilder.OpenComponent<MudListItem<string>>(20);
             itemsBuilder.AddComponentParameter(21, "Text", Localizer["Logout"].Value);
             itemsBuilder.AddComponentParameter(22, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleLogoutClick));
-            itemsBuilder.AddComponentParameter(23, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 7l-1.41 1.41L18.17 11H8v2h10.17l-2.58 2.58L17 17l5-5zM4 5h8V3H4c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h8v-2H4V5z\"/>");
+            itemsBuilder.AddComponentParameter(23, "Icon", Icons.Material.Filled.Logout);
             itemsBuilder.AddComponentParameter(24, "IconColor", Color.Error);
             itemsBuilder.CloseComponent();
          }));

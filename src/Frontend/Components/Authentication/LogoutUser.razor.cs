@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 
@@ -21,7 +22,7 @@ public class LogoutUser : ComponentBase
          var ctx = HttpContextAccessor.HttpContext;
          // The scheme name must match the cookie scheme registered at startup, or the cookie
          // stays.
-         await ctx.SignOutAsync("Cookies");
+         await ctx.SignOutAsync(CookieAuthenticationDefaults.AuthenticationScheme);
          // Forced so the browser reloads without the removed cookie.
          Navigator.NavigateTo("/account/login", true); 
       }

@@ -18,9 +18,9 @@ namespace AdIntegration.Frontend.Components.Dialogs;
 public class DeleteConfirmationDialog : ComponentBase
 {
 
-    private const string DeleteIconSvg = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>";
-    private const string CancelIconSvg = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 2C6.47 2 2 6.47 2 12s4.47 10 10 10 10-4.47 10-10S17.53 2 12 2zm5 13.59L15.59 17 12 13.41 8.41 17 7 15.59 10.59 12 7 8.41 8.41 7 12 10.59 15.59 7 17 8.41 13.41 12 17 15.59z\"/>";
-    private const string CheckIconSvg = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41z\"/>";
+    private const string DeleteIconSvg = Icons.Material.Filled.Delete;
+    private const string CancelIconSvg = Icons.Material.Filled.Cancel;
+    private const string CheckIconSvg = Icons.Material.Filled.Check;
 
     #region URIs & Final, Injected Variables
 

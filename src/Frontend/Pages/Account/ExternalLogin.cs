@@ -3,6 +3,8 @@ using System.Runtime.Versioning;
 using AdIntegration.Backend.Validation;
 using AdIntegration.Frontend.Services;
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Authentication.Negotiate;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
@@ -67,9 +69,9 @@ public class ExternalLogin : ComponentBase
             return false;
         }
 
-        const string sidType = "http://schemas.microsoft.com/ws/2008/06/identity/claims/primarysid";
-        const string nameType = "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name";
-        const string nameIdType = "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier";
+        const string sidType = ClaimTypes.PrimarySid;
+        const string nameType = ClaimTypes.Name;
+        const string nameIdType = ClaimTypes.NameIdentifier;
         var sid = windowsPrincipal.FindFirstValue(sidType);
 
         if (sid is not null)
@@ -136,9 +138,9 @@ public class ExternalLogin : ComponentBase
             // otherwise the target falls back to "/".
             var redirectUrl = IsLocalUrl(ReturnUrl) ? ReturnUrl : "/";
             var allSchemes = (await SchemeProvider.GetAllSchemesAsync()).ToList();
-            var cookieScheme = allSchemes.Find(x => { return x.Name.Equals("Cookies"); });
+            var cookieScheme = allSchemes.Find(x => { return x.Name.Equals(CookieAuthenticationDefaults.AuthenticationScheme); });
             var windowsScheme = allSchemes.Find(x => { return x.Name.Equals("Windows"); });
-            var negotiateScheme = allSchemes.Find(x => { return x.Name.Equals("Negotiate"); });
+            var negotiateScheme = allSchemes.Find(x => { return x.Name.Equals(NegotiateDefaults.AuthenticationScheme); });
 
             // The cookie scheme only stores the finished login, so it must never be picked as a
             // provider.
@@ -216,7 +218,7 @@ public class ExternalLogin : ComponentBase
                 claimsIdentity.AddClaims(authResult.Principal.Claims);
             }
 
-            await context.SignInAsync(scheme: "Cookies", principal: new ClaimsPrincipal(claimsIdentity),
+            await context.SignInAsync(scheme: CookieAuthenticationDefaults.AuthenticationScheme, principal: new ClaimsPrincipal(claimsIdentity),
                 properties: cookieAuthProps);
             context.Response.Redirect(redirectUrl);
         }

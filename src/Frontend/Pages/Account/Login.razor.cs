@@ -7,6 +7,7 @@ using AdIntegration.Backend.Authentication.Options.Abstract;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
+using MudBlazor;
 
 namespace AdIntegration.Frontend.Pages.Account;
 
@@ -116,7 +117,7 @@ public partial class Login
         switch (options.WellKnownProvider)
         {
             case WellKnownProvider.EntraId:
-                return @"<path d=""M13.057 4.188l-6.533 13.902-4.591-0.050 5.124-8.819 6-5.033zM13.762 5.285l8.305 14.526h-15.362l9.362-1.671-4.903-5.829 2.597-7.027z""/>";
+                return Icons.Custom.Brands.MicrosoftAzure;
         }
 
         return null;

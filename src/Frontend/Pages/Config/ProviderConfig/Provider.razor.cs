@@ -24,7 +24,7 @@ using MudBlazor;
 namespace AdIntegration.Frontend.Pages.Config.ProviderConfig;
 
 [Authorize]
-[Authorize("IsAdmin")]
+[Authorize(GlobalConstants.Policies.IsAdmin)]
 [Route("/config/provider")]
 public class Provider : ComponentBase
 {
@@ -57,14 +57,14 @@ public class Provider : ComponentBase
 
     #region Icons
 
-    private const string SaveIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm-5 16c-1.66 0-3-1.34-3-3s1.34-3 3-3 3 1.34 3 3-1.34 3-3 3zm3-10H5V5h10v4z\"/>";
-    private const string ResetIcon = "<g><path d=\"M0,0h24v24H0V0z\" fill=\"none\"/></g><g><g><path d=\"M12,5V2L8,6l4,4V7c3.31,0,6,2.69,6,6c0,2.97-2.17,5.43-5,5.91v2.02c3.95-0.49,7-3.85,7-7.93C20,8.58,16.42,5,12,5z\"/><path d=\"M6,13c0-1.65,0.67-3.15,1.76-4.24L6.34,7.34C4.9,8.79,4,10.79,4,13c0,4.08,3.05,7.44,7,7.93v-2.02 C8.17,18.43,6,15.97,6,13z\"/></g></g>";
-    private const string LocalhostIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 1L3 5v6c0 5.55 3.84 10.74 9 12 5.16-1.26 9-6.45 9-12V5l-9-4zm0 10.99h7c-.53 4.12-3.28 7.79-7 8.94V12H5V6.3l7-3.11v8.8z\"/>";
-    private const string WindowsIcon = "<path d=\"M3.008 11.471v-5.554l6.347-1.396v6.855l-6.347 0.095zM20.992 1.95v9.257l-10.579 0.159v-7.077l10.579-2.338zM3.008 12.529l6.347 0.095v7.204l-6.347-1.217v-6.083zM20.992 12.793v9.257l-10.579-2.021v-7.395l10.579 0.159z\"/>";
-    private const string EntraIdIcon = "<path d=\"M13.057 4.188l-6.533 13.902-4.591-0.050 5.124-8.819 6-5.033zM13.762 5.285l8.305 14.526h-15.362l9.362-1.671-4.903-5.829 2.597-7.027z\"/>";
-    private const string AddIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>";
-    private const string EditIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 17.25V21h3.75L17.81 9.94l-3.75-3.75L3 17.25zM20.71 7.04c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.39-.39-1.02-.39-1.41 0l-1.83 1.83 3.75 3.75 1.83-1.83z\"/>";
-    private const string DeleteIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>";
+    private const string SaveIcon = Icons.Material.Filled.Save;
+    private const string ResetIcon = Icons.Material.Filled.RestartAlt;
+    private const string LocalhostIcon = Icons.Material.Filled.Security;
+    private const string WindowsIcon = Icons.Custom.Brands.MicrosoftWindows;
+    private const string EntraIdIcon = Icons.Custom.Brands.MicrosoftAzure;
+    private const string AddIcon = Icons.Material.Filled.Add;
+    private const string EditIcon = Icons.Material.Filled.Edit;
+    private const string DeleteIcon = Icons.Material.Filled.Delete;
 
     #endregion
 

@@ -1,4 +1,5 @@
 using AdIntegration.Backend.JwtToken;
+using AdIntegration.Frontend.Common.Constants;
 using AdIntegration.Frontend.Pages.Config.TokenConfig.Dialog;
 using AdIntegration.Frontend.Pages.Config.TokenConfig.Model;
 using Microsoft.AspNetCore.Authorization;
@@ -9,7 +10,7 @@ using MudBlazor;
 namespace AdIntegration.Frontend.Pages.Config.TokenConfig;
 
 [Authorize]
-[Authorize("IsAdmin")]
+[Authorize(GlobalConstants.Policies.IsAdmin)]
 [Route("/config/token")]
 public partial class Token
 {

@@ -1,3 +1,5 @@
+using System.Security.Claims;
+
 namespace AdIntegration.Frontend.Pages.Config.ProviderConfig.Models;
 
 public class EntraIdProviderSettingsModel {
@@ -18,7 +20,7 @@ public class EntraIdProviderSettingsModel {
     /// </summary>
     public ClaimSettingsModel ClaimSettings { get; set; } = new ClaimSettingsModel {
         UserClaim = "preferred_username",
-        RoleClaim = "http://schemas.microsoft.com/ws/2008/06/identity/claims/role"
+        RoleClaim = ClaimTypes.Role
     };
 
     public RoleSettingsModel RoleSettings { get; set; } = new RoleSettingsModel();
