@@ -36,9 +36,9 @@ public static class Program
     public static async Task<WebApplication> SetupApplicationAsync(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
-        // Token settings are built from the authentication config before any other service is
-        // registered.
-        TokenConfigRegistrar.SetupTokenConfig(builder.SetupAuthenticationConfig());
+        // The authentication settings, then the token settings, are registered before any other
+        // service.
+        builder.SetupAuthenticationConfig().SetupTokenConfig();
 
         // Add services to the container.
         builder.Services.AddRazorComponents()

@@ -18,7 +18,7 @@ public sealed class TokenConfigOptions
     /// </summary>
     public TokenConfigOptions Clone()
     {
-        var option = new TokenConfigOptions
+        return new TokenConfigOptions
         {
             BaseUri = BaseUri,
             AcceptAll = AcceptAll,
@@ -31,8 +31,6 @@ public sealed class TokenConfigOptions
             UseUserPrincipalName = UseUserPrincipalName,
             SigningAlgorithm = SigningAlgorithm
         };
-
-        return option;
     }
 
     public string Key { get; set; } = "";

@@ -23,8 +23,7 @@ public sealed class FluentValidationService : IValidationService
         {
             // The cast throws if the model passed in is not a TRequest, so the returned delegate
             // must only be bound to models of that type.
-            var result = await ValidatePropertyAsync<TRequest>((TRequest)model, propertyName);
-            return result;
+            return await ValidatePropertyAsync<TRequest>((TRequest)model, propertyName);
         };
 
     /// <inheritdoc />

@@ -37,15 +37,13 @@ public class DialogServiceHelper(IDialogService dialogService)
 
     public async ValueTask<bool> ShowDeleteConfirmationDialogAsync(string title, string contentText)
     {
-        var result = await ShowSimpleConfirmationDialogAsync<DeleteConfirmationDialog>(title, contentText)
+        return await ShowSimpleConfirmationDialogAsync<DeleteConfirmationDialog>(title, contentText)
             .ConfigureAwait(false);
-        return result;
     }
 
     public async ValueTask<bool> ShowConfirmationDialogAsync(string title, string contentText)
     {
-        var result = await ShowSimpleConfirmationDialogAsync<ConfirmationDialog>(title, contentText)
+        return await ShowSimpleConfirmationDialogAsync<ConfirmationDialog>(title, contentText)
             .ConfigureAwait(false);
-        return result;
     }
 }

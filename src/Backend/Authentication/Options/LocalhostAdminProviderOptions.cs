@@ -20,6 +20,6 @@ public sealed class LocalhostAdminProviderOptions : IAuthConfigProvider, IHasPro
 
     public void ConfigureProvider(AuthenticationBuilder authBuilder)
     {
-        authBuilder = authBuilder.AddScheme<LocalhostAuthenticationOptions, LocalhostAuthenticationHandler>(Metadata.Name, Metadata.DisplayName, _ => { });
+        authBuilder.AddScheme<LocalhostAuthenticationOptions, LocalhostAuthenticationHandler>(Metadata.Name, Metadata.DisplayName, _ => { });
     }
 }

@@ -16,7 +16,7 @@ public sealed class OpenIdProviderOptions : IAuthConfigProvider, IHasProviderCon
 
     public void ConfigureProvider(AuthenticationBuilder authBuilder)
     {
-        authBuilder = authBuilder.AddOpenIdConnect(Metadata.Name, Metadata.DisplayName, options =>
+        authBuilder.AddOpenIdConnect(Metadata.Name, Metadata.DisplayName, options =>
         {
             options.ClientId = Options.ClientId;
             options.ClientSecret = Options.ClientSecret;

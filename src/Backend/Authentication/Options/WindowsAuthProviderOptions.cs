@@ -38,7 +38,7 @@ public sealed class WindowsAuthProviderOptions : IAuthConfigProvider, IHasProvid
         var isIis = string.Compare(appName, "w3wp") == 0;
         //Add Negotiateanyway in development, since it cannot be known from Visual Studio alone if the application runs on IIS Express or Kestrel
         if (!isIis)
-            authBuilder = authBuilder.AddNegotiate(NegotiateDefaults.AuthenticationScheme, Metadata.DisplayName, options => { });
+            authBuilder.AddNegotiate(NegotiateDefaults.AuthenticationScheme, Metadata.DisplayName, options => { });
     }
 
     public WindowsAuthProviderOptions Clone() => new()

@@ -20,12 +20,12 @@ internal sealed class IxtevexSpecialAuthenticationHandler : IAuthorizationHandle
     /// Succeeds unless the "internal" claim equals "disable-forward", the claim of a principal that is
     /// never forwarded.
     /// </summary>
-    static bool CanForward(System.Security.Claims.ClaimsPrincipal claimsPrincipal)
+    static bool CanForward(ClaimsPrincipal claimsPrincipal)
     {
         return claimsPrincipal.FindFirstValue("internal") != "disable-forward";
     }
 
-    static bool IsLocalhostAdmin(System.Security.Claims.ClaimsPrincipal claimsPrincipal, AuthOptions authOptions)
+    static bool IsLocalhostAdmin(ClaimsPrincipal claimsPrincipal, AuthOptions authOptions)
     {
         if (authOptions.LocalhostIsAdmin is false)
         {
@@ -44,7 +44,7 @@ internal sealed class IxtevexSpecialAuthenticationHandler : IAuthorizationHandle
     /// Allow grants admin on a match with any listed role. Deny grants admin unless one matches. An
     /// unknown mode denies.
     /// </summary>
-    static bool IsAdmin(System.Security.Claims.ClaimsPrincipal claimsPrincipal, AuthOptions authOptions, RoleOptions roleOptions)
+    static bool IsAdmin(ClaimsPrincipal claimsPrincipal, AuthOptions authOptions, RoleOptions roleOptions)
     {
         if (claimsPrincipal.Identity?.IsAuthenticated != true)
         {
@@ -91,7 +91,7 @@ internal sealed class IxtevexSpecialAuthenticationHandler : IAuthorizationHandle
     /// Admins are always users. After that, UserRoleMode is applied with the same rules as the
     /// admin check.
     /// </summary>
-    static bool IsUser(System.Security.Claims.ClaimsPrincipal claimsPrincipal, AuthOptions authOptions, RoleOptions roleOptions)
+    static bool IsUser(ClaimsPrincipal claimsPrincipal, AuthOptions authOptions, RoleOptions roleOptions)
     {
         if (IsAdmin(claimsPrincipal, authOptions, roleOptions))
         {

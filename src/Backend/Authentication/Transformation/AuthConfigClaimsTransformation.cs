@@ -129,12 +129,12 @@ internal class AuthConfigClaimsTransformation : IClaimsTransformation
         var hasRoleClaim = !string.IsNullOrWhiteSpace(claimOptions.RoleClaim);
 
         // skip expensive if this is the default.
-        if (hasUsernameClaim == true && ClaimTypes.Name.Equals(claimOptions.UsernameClaim, StringComparison.OrdinalIgnoreCase))
+        if (hasUsernameClaim && ClaimTypes.Name.Equals(claimOptions.UsernameClaim, StringComparison.OrdinalIgnoreCase))
         {
             hasUsernameClaim = false;
         }
 
-        if (hasRoleClaim == true && ClaimTypes.Role.Equals(claimOptions.RoleClaim, StringComparison.OrdinalIgnoreCase))
+        if (hasRoleClaim && ClaimTypes.Role.Equals(claimOptions.RoleClaim, StringComparison.OrdinalIgnoreCase))
         {
             hasRoleClaim = false;
         }

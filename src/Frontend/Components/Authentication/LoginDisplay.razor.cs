@@ -64,9 +64,8 @@ public class LoginDisplay : ComponentBase
    /// </summary>
    private Task LoadUserDataAsync()
    {
-      var ui = UserInfo;
-      FirstLetters = ui.GetFirstLetters();
-      UserColorHex = ui.GetUserColorHex();
+      FirstLetters = UserInfo.GetFirstLetters();
+      UserColorHex = UserInfo.GetUserColorHex();
       StateHasChanged();
       return Task.CompletedTask;
    }
@@ -107,7 +106,7 @@ public class LoginDisplay : ComponentBase
             itemsBuilder.OpenComponent<UserCard>(12);
             // Passes this component's provider so the card shows the same user as the avatar
             // without resolving its own.
-            itemsBuilder.AddComponentParameter(13, "UserInfoProviderOverride", (IUserInfoProvider)UserInfo);
+            itemsBuilder.AddComponentParameter(13, "UserInfoProviderOverride", UserInfo);
             itemsBuilder.CloseComponent();
 
             itemsBuilder.OpenComponent<MudDivider>(14);

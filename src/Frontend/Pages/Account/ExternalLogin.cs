@@ -138,9 +138,9 @@ public class ExternalLogin : ComponentBase
             // otherwise the target falls back to "/".
             var redirectUrl = IsLocalUrl(ReturnUrl) ? ReturnUrl : "/";
             var allSchemes = (await SchemeProvider.GetAllSchemesAsync()).ToList();
-            var cookieScheme = allSchemes.Find(x => { return x.Name.Equals(CookieAuthenticationDefaults.AuthenticationScheme); });
-            var windowsScheme = allSchemes.Find(x => { return x.Name.Equals("Windows"); });
-            var negotiateScheme = allSchemes.Find(x => { return x.Name.Equals(NegotiateDefaults.AuthenticationScheme); });
+            var cookieScheme = allSchemes.Find(x => x.Name.Equals(CookieAuthenticationDefaults.AuthenticationScheme));
+            var windowsScheme = allSchemes.Find(x => x.Name.Equals("Windows"));
+            var negotiateScheme = allSchemes.Find(x => x.Name.Equals(NegotiateDefaults.AuthenticationScheme));
 
             // The cookie scheme only stores the finished login, so it must never be picked as a
             // provider.
@@ -156,7 +156,7 @@ public class ExternalLogin : ComponentBase
                 allSchemes.Remove(negotiateScheme);
             }
 
-            var schemeToUse = allSchemes.Find(x => { return x.Name.Equals(ProviderName); });
+            var schemeToUse = allSchemes.Find(x => x.Name.Equals(ProviderName));
             if (schemeToUse is null)
             {
                 context.Response.Redirect("/account/login");

@@ -18,7 +18,6 @@ namespace AdIntegration.Frontend.Pages.Account;
 [Authorize]
 [Route("/home/info")]
 [Route("/account/info")]
-[Authorize]
 public class Info : ComponentBase
 {
     private bool _loading = true;
@@ -51,7 +50,7 @@ public class Info : ComponentBase
         _invalidRoleClaims = principal.Claims.Where(x => x.Type == "invalid_role").ToList();
         _loading = false;
         
-        base.OnInitializedAsync();
+        base.OnInitialized();
     }
 
     /// <summary>
