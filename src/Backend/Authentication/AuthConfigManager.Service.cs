@@ -157,7 +157,7 @@ internal sealed class AuthConfigManager
     {
         // The timestamp is taken before waiting for the lock. If a later write or load has already
         // run, this write is dropped.
-        var shutdown = Stopwatch.GetTimestamp();
+        var now = Stopwatch.GetTimestamp();
         if (doLock)
         {
             await _semaphore.WaitAsync(cancellationToken);
@@ -165,12 +165,12 @@ internal sealed class AuthConfigManager
 
         try
         {
-            if (_lastWriteStart > shutdown)
+            if (_lastWriteStart > now)
             {
                 return;
             }
 
-            _lastWriteStart = shutdown;
+            _lastWriteStart = now;
 
             var fileInfo = new FileInfo(_options.ConfigFilePath);
             if (fileInfo.Directory?.Exists == false)

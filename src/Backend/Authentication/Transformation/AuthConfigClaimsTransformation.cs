@@ -77,8 +77,8 @@ internal class AuthConfigClaimsTransformation : IClaimsTransformation
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
     private ClaimsPrincipal TransformWindowsPrincipal(ClaimsPrincipal principal, string authType)
     {
-        string nameWithoutDomain = principal.Identity?.Name ?? "";
-        var split = nameWithoutDomain.Split('\\');
+        string nameWithDomain = principal.Identity?.Name ?? "";
+        var split = nameWithDomain.Split('\\');
         if (split.Length != 2)
         {
             return principal;
